@@ -22,6 +22,7 @@ namespace DalvalorTools
 		private StreamWriter writer;
 		private int total;
 		private int done;
+		private bool stopped;
 
 		/// <summary>
 		/// コピーの設定を受け取ります。swは 0 エラー表示, 1 無条件上書き, 2 スキップ, 3 エラー時続行, 4 差分 の順で '1' か '0' です。
@@ -96,37 +97,52 @@ namespace DalvalorTools
 		/// </summary>
 		private void CopyItem(string path, string[] folders)
 		{
+			if (stopped)
+			{
+				return;
+			}
 			string[] dests = new string[folders.Length];
 			for (int j = 0; j < folders.Length; j++)
 			{
 				dests[j] = Path.Combine(folders[j], Path.GetFileName(path));
 			}
-			if (File.Exists(path))
+			try
 			{
-				CopyFile(path, dests);
-				return;
+				if (File.Exists(path))
+				{
+					CopyFile(path, dests);
+					return;
+				}
+				string[] files = new string[0];
+				if (search != "")
+				{
+					files = Directory.GetFiles(path, search);
+				}
+				string[] subs = Directory.GetDirectories(path);
+				foreach (string d in dests)
+				{
+					Directory.CreateDirectory(d);
+				}
+				foreach (string f in files)
+				{
+					CopyItem(f, dests);
+				}
+				foreach (string sub in subs)
+				{
+					CopyItem(sub, dests);
+				}
+				if (delete && Directory.GetFileSystemEntries(path).Length == 0)
+				{
+					Directory.Delete(path);
+				}
 			}
-			string[] files = new string[0];
-			if (search != "")
+			catch (IOException e)
 			{
-				files = Directory.GetFiles(path, search);
+				Fail(path, e);
 			}
-			string[] subs = Directory.GetDirectories(path);
-			foreach (string d in dests)
+			catch (UnauthorizedAccessException e)
 			{
-				Directory.CreateDirectory(d);
-			}
-			foreach (string f in files)
-			{
-				CopyItem(f, dests);
-			}
-			foreach (string sub in subs)
-			{
-				CopyItem(sub, dests);
-			}
-			if (delete && Directory.GetFileSystemEntries(path).Length == 0)
-			{
-				Directory.Delete(path);
+				Fail(path, e);
 			}
 		}
 
@@ -138,17 +154,14 @@ namespace DalvalorTools
 			int copied = 0;
 			foreach (string d in dests)
 			{
-				File.Copy(file, d, true);
-				if (attribute)
+				if (CopyTo(file, d))
 				{
-					File.SetAttributes(d, File.GetAttributes(file));
+					copied++;
 				}
-				else
+				if (stopped)
 				{
-					File.SetAttributes(d, FileAttributes.Normal);
+					return;
 				}
-				Log("コピー: " + file + " -> " + d);
-				copied++;
 			}
 			if (!hideProgress)
 			{
@@ -159,6 +172,78 @@ namespace DalvalorTools
 			{
 				File.Delete(file);
 				Log("削除: " + file);
+			}
+		}
+
+		/// <summary>
+		/// 1つのファイルをコピーします。既にあるファイルはスキップ、差分、上書き確認の順に判断します。
+		/// </summary>
+		private bool CopyTo(string file, string dest)
+		{
+			try
+			{
+				if (File.Exists(dest))
+				{
+					if (sw[2] == '1')
+					{
+						Log("スキップ: " + dest);
+						return false;
+					}
+					FileInfo from = new FileInfo(file);
+					FileInfo to = new FileInfo(dest);
+					if (sw[4] == '1' && from.Length == to.Length && from.LastWriteTimeUtc == to.LastWriteTimeUtc)
+					{
+						Log("変更なし: " + dest);
+						return false;
+					}
+					if (sw[1] == '0')
+					{
+						Console.Write(dest + " を上書きしますか? (Y/N): ");
+						string answer = Console.ReadLine();
+						if (answer != "y" && answer != "Y")
+						{
+							Log("スキップ: " + dest);
+							return false;
+						}
+					}
+				}
+				File.Copy(file, dest, true);
+				if (attribute)
+				{
+					File.SetAttributes(dest, File.GetAttributes(file));
+				}
+				else
+				{
+					File.SetAttributes(dest, FileAttributes.Normal);
+				}
+				Log("コピー: " + file + " -> " + dest);
+				return true;
+			}
+			catch (IOException e)
+			{
+				Fail(file, e);
+			}
+			catch (UnauthorizedAccessException e)
+			{
+				Fail(file, e);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// エラーを表示、記録し、続行しない設定ならコピーを止めます。
+		/// </summary>
+		private void Fail(string path, Exception e)
+		{
+			string text = "エラー: " + path + " (" + e.Message + ")";
+			if (sw[0] == '1')
+			{
+				Console.WriteLine(text);
+			}
+			Log(text);
+			if (sw[3] == '0')
+			{
+				stopped = true;
 			}
 		}
 

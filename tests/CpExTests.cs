@@ -111,5 +111,39 @@ namespace Dalvalor.Sample.Tests
 			Assert.Contains("進捗 1/4: " + Path.GetFullPath("a.txt"), output);
 			Assert.Contains("進捗 4/4: ", output);
 		}
+
+		[Fact]
+		public void ExistingFilesFollowSkipIncrementalAndOverwrite()
+		{
+			File.WriteAllText("out1/a.txt", "o");
+			File.SetLastWriteTimeUtc("out1/a.txt", new DateTime(2001, 1, 1));
+			Run("", "/s:a.txt", "/d:out1", "/skip:y", "/o:y", "/delete:y");
+			Assert.Equal("o", File.ReadAllText("out1/a.txt"));
+			Assert.True(File.Exists("a.txt"));
+			Run("n", "/s:a.txt", "/d:out1");
+			Assert.Equal("o", File.ReadAllText("out1/a.txt"));
+			Run("y", "/s:a.txt", "/d:out1");
+			Assert.Equal("a", File.ReadAllText("out1/a.txt"));
+			File.WriteAllText("out1/a.txt", "o");
+			File.SetLastWriteTimeUtc("out1/a.txt", File.GetLastWriteTimeUtc("a.txt"));
+			Run("", "/s:a.txt", "/d:out1", "/o:y");
+			Assert.Equal("o", File.ReadAllText("out1/a.txt"));
+			Run("", "/s:a.txt", "/d:out1", "/o:y", "/i:n");
+			Assert.Equal("a", File.ReadAllText("out1/a.txt"));
+		}
+
+		[Fact]
+		public void CopyErrorsAreShownAndStopUnlessContinue()
+		{
+			File.WriteAllText("c.txt", "c");
+			Directory.CreateDirectory("out1/a.txt");
+			Directory.CreateDirectory("out2/a.txt");
+			string output = Run("", "/s:a.txt/c.txt", "/d:out1", "/c:y", "/m:n", "/l:n");
+			Assert.DoesNotContain("エラー: ", output);
+			Assert.True(File.Exists("out1/c.txt"));
+			output = Run("", "/s:a.txt/c.txt", "/d:out2", "/l:n");
+			Assert.Contains("エラー: " + Path.GetFullPath("a.txt"), output);
+			Assert.False(File.Exists("out2/c.txt"));
+		}
 	}
 }
