@@ -316,7 +316,7 @@ namespace Dalvalor.Sample
 				// root. Both cases end up reporting a missing log folder.
 				try
 				{
-					if (!Directory.Exists(Path.GetDirectoryName(p)))
+					if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(p))))
 					{
 						System.Console.WriteLine("エラー: ログの保存フォルダが存在しません。");
 						return;

@@ -88,7 +88,7 @@ namespace Dalvalor.Sample.Tests
 		[Fact]
 		public void LogGoesToNewFileOnly()
 		{
-			Run("", "/s:a.txt", "/d:out1", "/p:./log.txt");
+			Run("", "/s:a.txt", "/d:out1", "/p:log.txt");
 			Assert.Contains("out1/a.txt", File.ReadAllText("log.txt"));
 			Assert.Contains("エラー: ファイルが既に存在しています。", Run("", "/s:a.txt", "/d:out2", "/p:./log.txt"));
 			Assert.False(File.Exists("out2/a.txt"));
