@@ -68,14 +68,15 @@ namespace DalvalorTools
 				foreach (string s in source)
 				{
 					// Only files in source folders are filtered by the pattern; an empty pattern
-					// copies no file at all.
+					// copies no file at all. Unreadable folders are left out of the count here and
+					// reported as errors when they are copied.
 					if (File.Exists(s))
 					{
 						total++;
 					}
 					else if (search != "")
 					{
-						total += Directory.GetFiles(s, search, SearchOption.AllDirectories).Length;
+						total += Directory.GetFiles(s, search, new EnumerationOptions() { RecurseSubdirectories = true, AttributesToSkip = 0, MatchType = MatchType.Win32 }).Length;
 					}
 				}
 				foreach (string s in source)
